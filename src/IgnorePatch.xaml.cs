@@ -1,3 +1,5 @@
+using System.Linq;
+
 namespace dalviLia
 {
     /// <summary>
@@ -17,6 +19,25 @@ namespace dalviLia
         private void btnClose_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             Close(); 
+        }
+
+        /// <summary>
+        /// Adds each ticked row, as productCode:FinalVersion of its patch (the form the web
+        /// searches look up), to the ignored list, stores the list and closes.
+        /// </summary>
+        private void btnSave_Click(object sender, System.Windows.RoutedEventArgs e)
+        {
+            var vm = (ViewModel)DataContext;
+            foreach (ixreRioCPSFromCD row in IgnorePatches.Items)
+            {
+                if (row.isSelected)
+                {
+                    IxreRioPatch patch = vm.ColCurIxreRioPatches.First(p => p.productCode == row.productCode);
+                    vm._UserSettings.IgnorePatchesList.Add(row.productCode + ":" + patch.FinalVersion);
+                }
+            }
+            vm._UserSettings.SaveIngnoredPatchesList();
+            Close();
         }
     }
 }

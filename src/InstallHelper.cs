@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -2117,7 +2118,7 @@ namespace dalviLia
         #region Auxiliary Methods
         private string GetPatchFromWeb(string productCode, string productVersion)
         {
-            WebRequest request = WebRequest.Create(@" https://support.belnelia.example/eucservice/AspenProductUpdateService.asmx");
+            WebRequest request = WebRequest.Create(ConfigurationManager.AppSettings["UpdateServiceUrl"]);
 
             var proxy = WebRequest.DefaultWebProxy;
             proxy.Credentials = CredentialCache.DefaultCredentials;
@@ -2163,7 +2164,7 @@ namespace dalviLia
 
         private string ValidateConnectionFromWeb(string supportSiteUsername, string supportSitePassword)
         {
-            WebRequest request = WebRequest.Create(@" https://support.belnelia.example/eucservice/AspenProductUpdateService.asmx");
+            WebRequest request = WebRequest.Create(ConfigurationManager.AppSettings["UpdateServiceUrl"]);
             var proxy = WebRequest.DefaultWebProxy;
             proxy.Credentials = CredentialCache.DefaultCredentials;
             request.Proxy = proxy;

@@ -239,10 +239,10 @@ namespace dalviLia
                     {
                         string IgnoredPatchesList = "";
                         IgnoredPatchesList = k.ToString();
-                        // Split keeps the trailing empty entry, so "A;B;" loads as ["A","B",""].
+                        // Empty entries are dropped, so "A;B;" loads as ["A","B"].
                         // An empty stored string leaves the current list unchanged.
                         if (IgnoredPatchesList != "")
-                            IgnorePatchesList = IgnoredPatchesList.Split(';').ToList();
+                            IgnorePatchesList = IgnoredPatchesList.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).ToList();
                     }
                 }
             }

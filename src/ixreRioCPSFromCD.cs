@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Controls;
 using Microsoft.Win32;
-using ExeVersionLib;
 using System.Windows.Forms;
 
 namespace dalviLia
