@@ -38,7 +38,7 @@ namespace dalviLia
         /// True from construction until Loaded, so that service checkbox events raised while
         /// bindings first set IsChecked do not install or uninstall the service.
         /// </summary>
-        bool isAppOpening = false;
+        bool isAppOpening = true;
 
         public MainWindow()
         {
