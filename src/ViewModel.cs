@@ -224,40 +224,19 @@ namespace dalviLia
         public string DaySchedule
         {
             get { return _UserSettings.DaySchedule; }
-            set
-            {
-                if (_UserSettings.DaySchedule == value)
-                    return;
-                _UserSettings.DaySchedule = value;
-                _UserSettings.SaveServiceSettings();
-                OnPropChanged("DaySchedule");
-            }
+            set { SaveSchedule(_UserSettings.DaySchedule != value, () => _UserSettings.DaySchedule = value, "DaySchedule"); }
         }
 
         public int Hour
         {
             get { return _UserSettings.Hour; }
-            set
-            {
-                if (_UserSettings.Hour == value)
-                    return;
-                _UserSettings.Hour = value;
-                _UserSettings.SaveServiceSettings();
-                OnPropChanged("Hour");
-            }
+            set { SaveSchedule(_UserSettings.Hour != value, () => _UserSettings.Hour = value, "Hour"); }
         }
 
         public string Interval
         {
             get { return _UserSettings.Interval; }
-            set
-            {
-                if (_UserSettings.Interval == value)
-                    return;
-                _UserSettings.Interval = value;
-                _UserSettings.SaveServiceSettings();
-                OnPropChanged("Interval");
-            }
+            set { SaveSchedule(_UserSettings.Interval != value, () => _UserSettings.Interval = value, "Interval"); }
         }
 
         public ObservableCollection<ixreRioproduct> ColAspenProducts
@@ -330,8 +309,7 @@ namespace dalviLia
             var selected = ColCurIxreRioPatches.Where(p => p.IsSelected).ToList();
             int done = selected.Count(p => p.CurrentUpdateState == IxreRioPatch.UpdateState.InstallOk
                 || p.CurrentUpdateState == IxreRioPatch.UpdateState.InstallFailed
-                || p.CurrentUpdateState == IxreRioPatch.UpdateState.DownloadFailed
-                || p.CurrentUpdateState == IxreRioPatch.UpdateState.UpToDate);
+                || p.CurrentUpdateState == IxreRioPatch.UpdateState.DownloadFailed);
             InstallProgress = selected.Count == 0 ? 0 : 100.0 * done / selected.Count;
         }
 
@@ -396,6 +374,18 @@ namespace dalviLia
         public string GetDecPassword()
         {
             return string.IsNullOrEmpty(SupportSitePassword) ? "" : new PasswordUtility().Decrypt(SupportSitePassword);
+        }
+
+        /// <summary>
+        /// A changed schedule is saved at once for the scheduled check service.
+        /// </summary>
+        private void SaveSchedule(bool changed, Action set, string propName)
+        {
+            if (!changed)
+                return;
+            set();
+            _UserSettings.SaveServiceSettings();
+            OnPropChanged(propName);
         }
 
         private void Set<T>(ref T field, T value, string propName)
