@@ -3,6 +3,7 @@ using Xunit;
 
 namespace dalviLia.Tests
 {
+    [Collection("Registry")]
     public class InstalledProductsTests : RegistryTest
     {
         const string ProductsKey = @"SOFTWARE\BelneLia\Setup\Products";

@@ -11,7 +11,6 @@ namespace dalviLia.Tests
     [CollectionDefinition("Registry", DisableParallelization = true)]
     public class RegistryCollection { }
 
-    [Collection("Registry")]
     public abstract class RegistryTest : IDisposable
     {
         protected const string SettingsKey = @"SOFTWARE\BelneLia\ixreRio Update Agent\Settings";

@@ -3,6 +3,7 @@ using Xunit;
 
 namespace dalviLia.Tests
 {
+    [Collection("Registry")]
     public class UserSettingsTests : RegistryTest
     {
         [Fact]
