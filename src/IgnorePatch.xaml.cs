@@ -22,6 +22,19 @@ namespace dalviLia
         }
 
         /// <summary>
+        /// The header check box ticks or clears every row; the rows raise no change notice, so the
+        /// list is refreshed to show their new state.
+        /// </summary>
+        private void chkAllPatches_Changed(object sender, System.Windows.RoutedEventArgs e)
+        {
+            foreach (ixreRioCPSFromCD row in IgnorePatches.Items)
+            {
+                row.isSelected = chkAllPatches.IsChecked == true;
+            }
+            IgnorePatches.Items.Refresh();
+        }
+
+        /// <summary>
         /// Adds each ticked row, as productCode:FinalVersion of its patch (the form the web
         /// searches look up), to the ignored list, stores the list and closes.
         /// </summary>
