@@ -46,9 +46,10 @@ namespace dalviLia
                 AES.IV = iv;
 
                 using (MemoryStream ms = new MemoryStream())
+                using (ICryptoTransform encryptor = AES.CreateEncryptor())
+                using (var cs = new CryptoStream(ms, encryptor,
+                      CryptoStreamMode.Write))
                 {
-                    var cs = new CryptoStream(ms, AES.CreateEncryptor(),
-                      CryptoStreamMode.Write);
                     cs.Write(dataToEncrypt, 0, dataToEncrypt.Length);
                     // Writes the last padded block; without it ms lacks the final 16 bytes. Output
                     // is always rounded up to the next 16, so 20 bytes give 32 and 32 give 48.
@@ -70,12 +71,14 @@ namespace dalviLia
                 AES.Key = key;
                 AES.IV = IV;
                 using (MemoryStream ms = new MemoryStream())
+                using (ICryptoTransform decryptor = AES.CreateDecryptor())
+                using (var cs = new CryptoStream(ms, decryptor,
+                      CryptoStreamMode.Write))
                 {
-                    var cs = new CryptoStream(ms, AES.CreateDecryptor(),
-                      CryptoStreamMode.Write);
                     cs.Write(dataToDecrypt, 0, dataToDecrypt.Length);
-                    try { cs.FlushFinalBlock(); }
-                    catch { }
+                    // A wrong key or IV or a damaged ciphertext fails the padding check here and
+                    // throws CryptographicException.
+                    cs.FlushFinalBlock();
                     return ms.ToArray();
                 }
             }

@@ -20,12 +20,10 @@ namespace dalviLia
     {
         #region Member Data
         /// <summary>
-        /// The settings key sits under PathTobelneLia + REGKEY_dalviLia. DeleteServicePathFromReg
-        /// removes that whole product key, not just Settings.
+        /// The service path is a value of the settings key. DeleteServicePathFromReg removes only
+        /// that value, so the stored credentials, schedule and ignored patches stay.
         /// </summary>
         private const string PathTodalviLia = @"SOFTWARE\BelneLia\ixreRio Update Agent\Settings";
-        private const string PathTobelneLia = @"SOFTWARE\BelneLia\";
-        private const string REGKEY_dalviLia = @"ixreRio Update Agent";
         private const string REGKEY_ServicePath = @"ServicePath";
 
          /// <summary>
@@ -125,7 +123,7 @@ namespace dalviLia
             try
             {
                 // Copies exactly stream.Length bytes, one at a time. A missing resource or a null
-                // serviceExe throws inside the try, and no file is written.
+                // serviceExe throws, no file is written, and the install reports the error.
                 using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(file))
                 {
                     using (FileStream sw = new System.IO.FileStream(Path.Combine(outputDir, serviceExe), FileMode.Create))
@@ -140,6 +138,7 @@ namespace dalviLia
             }
             catch (Exception ex)
             {
+                throw;
             }
         }
 
@@ -231,14 +230,13 @@ namespace dalviLia
         private void StartServiceNow()
         {
             // Acts only when the service is fully Stopped; any other state just clears the
-            // message. WaitForStatus has no timeout, so this worker blocks until Running is
-            // reached.
+            // message. A service that is not Running within 30 seconds is reported as an error.
             if (SrvCtrl.Status == ServiceControllerStatus.Stopped)
             {
                 try
                 {
                     SrvCtrl.Start();
-                    SrvCtrl.WaitForStatus(ServiceControllerStatus.Running);
+                    SrvCtrl.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(30));
 
                     if (ServiceControllerStatus.Running == SrvCtrl.Status)
                     {
@@ -352,7 +350,7 @@ namespace dalviLia
         {
             // The service is stopped first, then uninstalled with /u, then the registry entry and
             // the files are removed. If InstallHelper throws, the registry entry and VM flags stay
-            // as they were and the exception is swallowed.
+            // as they were and the error is shown.
             if (!SrvCtrl.Status.Equals(ServiceControllerStatus.Stopped) || !SrvCtrl.Status.Equals(ServiceControllerStatus.StopPending))
             {
                 try
@@ -384,6 +382,8 @@ namespace dalviLia
                 }
                 catch (Exception ex)
                 {
+                    (Application.Current as App).VM.ServiceMsgError = true;
+                    (Application.Current as App).VM.ServiceMsg = "Error while uninstalling the service: " + ex.Message.ToString();
                 }
             }
         }
@@ -425,7 +425,7 @@ namespace dalviLia
                         (Application.Current as App).VM.ServiceMsg = "Service Stopped.";
                     }
                     SrvCtrl.Start();
-                    SrvCtrl.WaitForStatus(ServiceControllerStatus.Running);
+                    SrvCtrl.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(30));
                     if (ServiceControllerStatus.Running == SrvCtrl.Status)
                     {
                         (Application.Current as App).VM.IsServiceRunning = true;
@@ -490,7 +490,7 @@ namespace dalviLia
                 _AgentKey = _hklm.OpenSubKey(ServiceManager.PathTodalviLia, true);
                 if (null == _AgentKey)
                 {
-                    _AgentKey = Registry.LocalMachine.CreateSubKey(ServiceManager.PathTodalviLia, RegistryKeyPermissionCheck.Default);
+                    _AgentKey = _hklm.CreateSubKey(ServiceManager.PathTodalviLia, RegistryKeyPermissionCheck.Default);
                 }
                 _AgentKey.SetValue(ServiceManager.REGKEY_ServicePath, path);
             }
@@ -509,10 +509,8 @@ namespace dalviLia
                 string path = "";
                 RegistryKey _hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
                 RegistryKey _AgentKey = null;
-                // The key is opened writable even though it is only read, so write access is
-                // needed. Any failure, including denied access, returns "" and reads as not
-                // installed.
-                _AgentKey = _hklm.OpenSubKey(ServiceManager.PathTodalviLia, true);
+                // The key is opened read-only. Any failure returns "" and reads as not installed.
+                _AgentKey = _hklm.OpenSubKey(ServiceManager.PathTodalviLia);
                 if (null != _AgentKey)
                 {
                     Object trValue = _AgentKey.GetValue(ServiceManager.REGKEY_ServicePath);
@@ -539,12 +537,11 @@ namespace dalviLia
             {
                 RegistryKey _hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
                 RegistryKey _aspenKey = null;
-                _aspenKey = _hklm.OpenSubKey(ServiceManager.PathTobelneLia, true);
+                _aspenKey = _hklm.OpenSubKey(ServiceManager.PathTodalviLia, true);
                 if (null != _aspenKey)
                 {
-                    // Removes the product key and all its subkeys but keeps the vendor key. If the
-                    // subtree is absent, the call throws and the exception is swallowed.
-                    _aspenKey.DeleteSubKeyTree(REGKEY_dalviLia);
+                    // Removes the service path alone; an absent value is no error.
+                    _aspenKey.DeleteValue(REGKEY_ServicePath, false);
                 }
             }
             catch (Exception ex)

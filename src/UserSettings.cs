@@ -73,7 +73,7 @@ namespace dalviLia
         {
             RegistryKey localMachine32 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
             RegistryKey baseKeyName = null;
-            baseKeyName = localMachine32.OpenSubKey(PathTodalviLia, true);
+            baseKeyName = localMachine32.OpenSubKey(PathTodalviLia);
             if (baseKeyName != null)
             {
                 var k = baseKeyName.GetValue(REGKEY_userName);
@@ -99,7 +99,7 @@ namespace dalviLia
                 }
                 else
                 {
-                    baseKeyName = Registry.LocalMachine.CreateSubKey(PathTodalviLia, RegistryKeyPermissionCheck.Default);
+                    baseKeyName = localMachine32.CreateSubKey(PathTodalviLia, RegistryKeyPermissionCheck.Default);
                     if (baseKeyName != null)
                     {
                         baseKeyName.SetValue(REGKEY_userName, UserName);
@@ -135,7 +135,7 @@ namespace dalviLia
                 }
                 else
                 {
-                    baseKeyName = Registry.LocalMachine.CreateSubKey(PathTodalviLia, RegistryKeyPermissionCheck.Default);
+                    baseKeyName = localMachine32.CreateSubKey(PathTodalviLia, RegistryKeyPermissionCheck.Default);
                     if (baseKeyName != null)
                     {
                         baseKeyName.SetValue(REGKEY_dalviLiaPath, exe64Path);
@@ -161,7 +161,7 @@ namespace dalviLia
             {
                 RegistryKey localMachine32 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
                 RegistryKey baseKeyName = null;
-                baseKeyName = localMachine32.OpenSubKey(PathTodalviLia, true);
+                baseKeyName = localMachine32.OpenSubKey(PathTodalviLia);
                 if (baseKeyName != null)
                 {
                     var k = baseKeyName.GetValue(REGKEY_DayScheduled);
@@ -187,9 +187,9 @@ namespace dalviLia
         }
 
         /// <summary>
-        /// Each entry is followed by ';', so ["A","B"] is stored as "A;B;". An empty list writes
-        /// nothing and leaves any earlier stored value in place. An entry containing ';' comes back
-        /// as two entries.
+        /// Each entry is followed by ';', so ["A","B"] is stored as "A;B;". An empty list is stored
+        /// as "", which clears any earlier stored value. An entry containing ';' comes back as two
+        /// entries.
         /// </summary>
         public void SaveIngnoredPatchesList()
         {
@@ -200,22 +200,19 @@ namespace dalviLia
                 {
                     ignoredPatchList += s + ";";
                 }
-                if (ignoredPatchList != "")
+                RegistryKey localMachine32 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
+                RegistryKey baseKeyName = null;
+                baseKeyName = localMachine32.OpenSubKey(PathTodalviLia, true);
+                if (baseKeyName != null)
                 {
-                    RegistryKey localMachine32 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
-                    RegistryKey baseKeyName = null;
-                    baseKeyName = localMachine32.OpenSubKey(PathTodalviLia, true);
+                    baseKeyName.SetValue(REGKEY_IgnoredPatches, ignoredPatchList);
+                }
+                else
+                {
+                    baseKeyName = localMachine32.CreateSubKey(PathTodalviLia, RegistryKeyPermissionCheck.Default);
                     if (baseKeyName != null)
                     {
                         baseKeyName.SetValue(REGKEY_IgnoredPatches, ignoredPatchList);
-                    }
-                    else
-                    {
-                        baseKeyName = Registry.LocalMachine.CreateSubKey(PathTodalviLia, RegistryKeyPermissionCheck.Default);
-                        if (baseKeyName != null)
-                        {
-                            baseKeyName.SetValue(REGKEY_IgnoredPatches, ignoredPatchList);
-                        }
                     }
                 }
             }
@@ -231,7 +228,7 @@ namespace dalviLia
             {
                 RegistryKey localMachine32 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
                 RegistryKey baseKeyName = null;
-                baseKeyName = localMachine32.OpenSubKey(PathTodalviLia, true);
+                baseKeyName = localMachine32.OpenSubKey(PathTodalviLia);
                 if (baseKeyName != null)
                 {
                     var k = baseKeyName.GetValue(REGKEY_IgnoredPatches);

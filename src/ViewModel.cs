@@ -369,11 +369,19 @@ namespace dalviLia
         }
 
         /// <summary>
-        /// The stored password decrypted, "" when none is stored.
+        /// The stored password decrypted, "" when none is stored or it cannot be decrypted, as the
+        /// window leaves the password box empty then.
         /// </summary>
         public string GetDecPassword()
         {
-            return string.IsNullOrEmpty(SupportSitePassword) ? "" : new PasswordUtility().Decrypt(SupportSitePassword);
+            try
+            {
+                return string.IsNullOrEmpty(SupportSitePassword) ? "" : new PasswordUtility().Decrypt(SupportSitePassword);
+            }
+            catch (System.Security.Cryptography.CryptographicException)
+            {
+                return "";
+            }
         }
 
         /// <summary>

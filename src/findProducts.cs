@@ -176,8 +176,9 @@ namespace dalviLia
         private string GetEachProdValue(string pathToSpecificProd, string KeyName)
         {
 
-            RegistryKey LocalMachine32 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
-            RegistryKey specificProduct = LocalMachine32.OpenSubKey(pathToSpecificProd, true);
+            // The values are read from the same registry view as the product keys were listed.
+            RegistryKey localMachineRoot = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, flag64bit ? RegistryView.Registry64 : RegistryView.Registry32);
+            RegistryKey specificProduct = localMachineRoot.OpenSubKey(pathToSpecificProd);
             try
             {
                 return Convert.ToString(specificProduct.GetValue(KeyName));

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Security.Cryptography;
 using Xunit;
 
 namespace dalviLia.Tests
@@ -18,6 +19,11 @@ namespace dalviLia.Tests
             Assert.Equal("jdoe", loaded.UserName);
             Assert.NotEqual("s3cret", loaded.UserPassword);
             Assert.Equal("s3cret", pw.Decrypt(loaded.UserPassword));
+
+            // A damaged stored password is refused, not returned as garbage.
+            char[] damaged = loaded.UserPassword.ToCharArray();
+            damaged[0] = damaged[0] == 'A' ? 'B' : 'A';
+            Assert.Throws<CryptographicException>(() => pw.Decrypt(new string(damaged)));
         }
 
         [Fact]
@@ -76,6 +82,13 @@ namespace dalviLia.Tests
             var again = new UserSettings();
             again.GetIngnoredPatchesList();
             Assert.Equal(saved, again.IgnorePatchesList);
+
+            // Every entry removed and saved, the stored list is cleared.
+            again.IgnorePatchesList.Clear();
+            again.SaveIngnoredPatchesList();
+            var cleared = new UserSettings();
+            cleared.GetIngnoredPatchesList();
+            Assert.Empty(cleared.IgnorePatchesList);
         }
     }
 }
