@@ -298,6 +298,7 @@ namespace dalviLia
                             _logWriter.WriteToLog(Global.GetString("ExtractingPatch") + curPatch.cPName);
                             ((App)Application.Current).VM.DownloadlblMsg = "Extracting Patch " + curPatch.cPName;
                             exeProcess.WaitForExit();
+                            exeProcess.Dispose();
                             _logWriter.WriteToLog(Global.GetString("DoneExtractingPatch"));
 
                             //start cmd line to install patch
@@ -330,6 +331,7 @@ namespace dalviLia
                             curPatch.CurrentUpdateState = IxreRioPatch.UpdateState.Installing;
                             StatusChanged(this, new EventArgs());
                             xmlProcess.WaitForExit();
+                            xmlProcess.Dispose();
                             _logWriter.WriteToLog(Global.GetString("DoneInstallingPatch"));
 
                             ((App)Application.Current).VM.DownloadlblMsg = "Done installing Patch.";
@@ -540,7 +542,6 @@ namespace dalviLia
                                 patchesFromWeb.cPEXE = (patchName + ".exe");
                                 _logWriter.WriteToLog("Error: " + error.Message);
                                 _logWriter.WriteToLog("URL " + patchurl);
-                                continue;
                             }
 
 
@@ -1089,10 +1090,10 @@ namespace dalviLia
                             }
                         }
                     }
-                    ((App)Application.Current).VM.DownloadlblMsg = "Done.";
-                    ((App)Application.Current).VM.CancelButtonText = "Finish";
-
                 }
+                ((App)Application.Current).VM.DownloadlblMsg = "Done.";
+                ((App)Application.Current).VM.CancelButtonText = "Finish";
+
             }
             catch (Exception err)
             {
@@ -1244,7 +1245,6 @@ namespace dalviLia
                                 patchesFromWeb.cPEXE = (title + ".exe");
                                 _logWriter.WriteToLog("Error: " + error.Message);
                                 _logWriter.WriteToLog("URL " + patchurl);
-                                continue;
                             }
 
                             //split it in order to properly display the patch name in the application
@@ -1672,6 +1672,7 @@ namespace dalviLia
             catch (Exception errr)
             {
                 _logWriter.WriteToLog("error " + errr.ToString());
+                success = false;
             }
 
             //silent process
@@ -1783,6 +1784,7 @@ namespace dalviLia
                             //write into the log
                             _logWriter.WriteToLog(Global.GetString("ExtractingPatch") + curPatch.cPName);
                             exeProcess.WaitForExit();
+                            exeProcess.Dispose();
                             _logWriter.WriteToLog(Global.GetString("DoneExtractingPatch"));
 
                             //start cmd line to install patch
@@ -1815,7 +1817,12 @@ namespace dalviLia
                                 };
                             _logWriter.WriteToLog(Global.GetString("InstallingPatch"));
                             xmlProcess.Start();
+                            // Both redirected pipes are drained, so a long script output cannot
+                            // block the script before it exits.
+                            xmlProcess.BeginOutputReadLine();
+                            xmlProcess.BeginErrorReadLine();
                             xmlProcess.WaitForExit();
+                            xmlProcess.Dispose();
                             _logWriter.WriteToLog(Global.GetString("DoneInstallingPatch"));
 
                             //then - double check if it was install (regardless of 0 code)
@@ -1982,7 +1989,6 @@ namespace dalviLia
                                 patchesFromWeb.cPEXE = (patchName + ".exe");
                                 _logWriter.WriteToLog("Error: " + error.Message);
                                 _logWriter.WriteToLog("URL " + patchurl);
-                                continue;
                             }
 
 
@@ -2157,6 +2163,7 @@ namespace dalviLia
             }
             catch (Exception err)
             {
+                _logWriter.WriteToLog("Error: " + err.Message);
                 ((App)Application.Current).VM.DownloadlblMsg = "Error: " + err.Message.ToString();
             }
             return wsresponse;

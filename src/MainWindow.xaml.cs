@@ -110,9 +110,8 @@ namespace dalviLia
                         _vm.IsDownloadOnlyEnabled = true;
 
                         iconTray = new System.Windows.Forms.NotifyIcon();
-                        Stream iconStream = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/Images/AspenUpdateAgent.ico")).Stream;
-
-                        iconTray.Icon = new Icon(iconStream);
+                        using (Stream iconStream = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/Images/AspenUpdateAgent.ico")).Stream)
+                            iconTray.Icon = new Icon(iconStream);
                         iconTray.Visible = true;
                         iconTray.BalloonTipTitle = Global.PatchTitleToShow;
                         iconTray.Text = Global.PatchTitleToShow + ", click for options";
@@ -145,9 +144,8 @@ namespace dalviLia
                             _vm._logWriter.WriteToLog("Preparing to show notification");
 
                             iconTray = new System.Windows.Forms.NotifyIcon();
-                            Stream iconStream = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/Images/AspenUpdateAgent.ico")).Stream;
-
-                            iconTray.Icon = new Icon(iconStream);
+                            using (Stream iconStream = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/Images/AspenUpdateAgent.ico")).Stream)
+                                iconTray.Icon = new Icon(iconStream);
                             iconTray.Visible = true;
                             iconTray.BalloonTipTitle = "BelneLia - could not validate user credentials";
                             iconTray.Text = "BelneLia - could not validate user credentials";
@@ -359,31 +357,20 @@ namespace dalviLia
             Close();
         }
 
+        /// <summary>
+        /// Window_Closing removes the tray icon once the close is confirmed.
+        /// </summary>
         private void ExitNotificationMenuItem_Click(object sender, RoutedEventArgs e)
         {
-            if (iconTray != null)
-            {
-                iconTray.Dispose();
-                iconTray = null;
-            }
             Close();
         }
 
         /// <summary>
-        /// The tray icon and timer reference are dropped before the prompts below, so this happens
-        /// even when the close is then cancelled.
+        /// The tray icon and the reminder timer are released after the prompts below, once the
+        /// close goes ahead; a cancelled close keeps them, so a hidden window stays reachable.
         /// </summary>
         private void Window_Closing(object sender, CancelEventArgs e)
         {
-            if (iconTray != null)
-            {
-                iconTray.Dispose();
-                iconTray = null;
-            }
-            if (_vm.NotificationReminderTimer != null)
-                _vm.NotificationReminderTimer = null;
-
-
             try
             {
                 // The download prompt is shown even when isCloseBtnPressed is set.
@@ -435,6 +422,16 @@ namespace dalviLia
             }
             catch (Exception)
             {
+            }
+            if (iconTray != null)
+            {
+                iconTray.Dispose();
+                iconTray = null;
+            }
+            if (_vm.NotificationReminderTimer != null)
+            {
+                _vm.NotificationReminderTimer.Dispose();
+                _vm.NotificationReminderTimer = null;
             }
         }
 
