@@ -546,33 +546,31 @@ namespace dalviLia
 
 
                             //split it in order to properly display the patch name in the application
-                            string test2 = patchName;
-
-                            string finaltest2 = "";
-                            int test22 = test2.IndexOf(" -");
-                            if (test22 == -1)
+                            string displayName = "";
+                            int nameEnd = patchName.IndexOf(" -");
+                            if (nameEnd == -1)
                             {
-                                test22 = test2.IndexOf(")");
-                                if (test22 != -1)
+                                nameEnd = patchName.IndexOf(")");
+                                if (nameEnd != -1)
                                 {
-                                    test22 = test22 + 1;
-                                    finaltest2 = test2.Substring(0, test22);
+                                    nameEnd = nameEnd + 1;
+                                    displayName = patchName.Substring(0, nameEnd);
                                 }
                                 else
                                 {
-                                    finaltest2 = patchName;
+                                    displayName = patchName;
                                 }
                             }
                             else
                             {
-                                finaltest2 = test2.Substring(0, test22);
+                                displayName = patchName.Substring(0, nameEnd);
                             }
-                            if (string.IsNullOrWhiteSpace(finaltest2))
+                            if (string.IsNullOrWhiteSpace(displayName))
                             {
-                                finaltest2 = patchName;
+                                displayName = patchName;
                             }
-                            patchesFromWeb.PatchName = finaltest2;
-                            patchesFromWeb.cPName = finaltest2;
+                            patchesFromWeb.PatchName = displayName;
+                            patchesFromWeb.cPName = displayName;
 
                             Version minVersion = new Version(currProduct.ProductVersion);
 
@@ -1248,33 +1246,31 @@ namespace dalviLia
                             }
 
                             //split it in order to properly display the patch name in the application
-                            string test2 = title;
-
-                            string finaltest2 = "";
-                            int test22 = test2.IndexOf(" -");
-                            if (test22 == -1)
+                            string displayName = "";
+                            int nameEnd = title.IndexOf(" -");
+                            if (nameEnd == -1)
                             {
-                                test22 = test2.IndexOf(")");
-                                if (test22 != -1)
+                                nameEnd = title.IndexOf(")");
+                                if (nameEnd != -1)
                                 {
-                                    test22 = test22 + 1;
-                                    finaltest2 = test2.Substring(0, test22);
+                                    nameEnd = nameEnd + 1;
+                                    displayName = title.Substring(0, nameEnd);
                                 }
                                 else
                                 {
-                                    finaltest2 = title;
+                                    displayName = title;
                                 }
                             }
                             else
                             {
-                                finaltest2 = test2.Substring(0, test22);
+                                displayName = title.Substring(0, nameEnd);
                             }
-                            if (string.IsNullOrWhiteSpace(finaltest2))
+                            if (string.IsNullOrWhiteSpace(displayName))
                             {
-                                finaltest2 = title;
+                                displayName = title;
                             }
-                            patchesFromWeb.PatchName = finaltest2;
-                            patchesFromWeb.cPName = finaltest2;
+                            patchesFromWeb.PatchName = displayName;
+                            patchesFromWeb.cPName = displayName;
 
                             Version minVersion = new Version(versionP);
 
@@ -1993,29 +1989,27 @@ namespace dalviLia
 
 
                             //split it in order to properly display the patch name in the application
-                            string test2 = patchName;
-
-                            string finaltest2 = "";
-                            int test22 = test2.IndexOf(" -");
-                            if (test22 == -1)
+                            string displayName = "";
+                            int nameEnd = patchName.IndexOf(" -");
+                            if (nameEnd == -1)
                             {
-                                test22 = test2.IndexOf(")");
-                                if (test22 != -1)
+                                nameEnd = patchName.IndexOf(")");
+                                if (nameEnd != -1)
                                 {
-                                    test22 = test22 + 1;
-                                    finaltest2 = test2.Substring(0, test22);
+                                    nameEnd = nameEnd + 1;
+                                    displayName = patchName.Substring(0, nameEnd);
                                 }
                                 else
                                 {
-                                    finaltest2 = patchName;
+                                    displayName = patchName;
                                 }
                             }
                             else
                             {
-                                finaltest2 = test2.Substring(0, test22);
+                                displayName = patchName.Substring(0, nameEnd);
                             }
-                            patchesFromWeb.PatchName = finaltest2;
-                            patchesFromWeb.cPName = finaltest2;
+                            patchesFromWeb.PatchName = displayName;
+                            patchesFromWeb.cPName = displayName;
 
                             Version minVersion = new Version(currProduct.ProductVersion);
 
