@@ -451,13 +451,13 @@ namespace dalviLia
 
                     string xmlDoc = GetPatchFromWeb(currProduct.InstalledProductCode, currProduct.ProductVersion);
                     XDocument xmlParsed = null;
-                    string removeReturn = string.Empty;
+                    string updatesResult = string.Empty;
                     try
                     {
                         xmlParsed = XDocument.Parse(xmlDoc);
 
 
-                        removeReturn = xmlParsed.Root.Descendants().Where(s =>
+                        updatesResult = xmlParsed.Root.Descendants().Where(s =>
                         s.Name.ToString().EndsWith("GetUpdatesResult"))
                            .Select(s => s.Value)
                            .FirstOrDefault();
@@ -468,7 +468,7 @@ namespace dalviLia
                         continue;
                     }
 
-                    if (Convert.ToInt32(removeReturn) != 0)
+                    if (Convert.ToInt32(updatesResult) != 0)
                     {
                         _logWriter.WriteToLog("Error: Unable To Read Update Info From Web.");
                     }
@@ -613,8 +613,8 @@ namespace dalviLia
                                         {
                                             if (string.Compare(item.productCode, patchesFromWeb.productCode, StringComparison.InvariantCultureIgnoreCase) == 0)
                                             {
-                                                Version olditemIxreRiopatched = new Version(item.FinalVersion);
-                                                if (new Version(patchesFromWeb.FinalVersion) > olditemIxreRiopatched)
+                                                Version listedVersion = new Version(item.FinalVersion);
+                                                if (new Version(patchesFromWeb.FinalVersion) > listedVersion)
                                                 {
                                                     removeold = true;
                                                     break;
@@ -736,14 +736,14 @@ namespace dalviLia
                     {
                         //load the xml from a file
 
-                        XmlDocument xmlT = new XmlDocument();
-                        xmlT.XmlResolver = null;
-                        xmlT.Load(xmlFile);
+                        XmlDocument updateKitXml = new XmlDocument();
+                        updateKitXml.XmlResolver = null;
+                        updateKitXml.Load(xmlFile);
 
                         string titemFilePath = Path.GetDirectoryName(xmlFile);
 
-                        XmlNodeList xnList = xmlT.SelectNodes(UpdateKitTag);
-                        XmlNodeList xnVersionsList = xmlT.GetElementsByTagName(ApplicableVersionsTag);
+                        XmlNodeList xnList = updateKitXml.SelectNodes(UpdateKitTag);
+                        XmlNodeList xnVersionsList = updateKitXml.GetElementsByTagName(ApplicableVersionsTag);
 
                         foreach (XmlNode node in xnList)
                         {
@@ -852,8 +852,8 @@ namespace dalviLia
                                                         {
                                                             if (string.Compare(item.productCode, _patchInfo.productCode, StringComparison.InvariantCultureIgnoreCase) == 0)
                                                             {
-                                                                Version olditemIxreRiopatched = new Version(item.FinalVersion);
-                                                                if (new Version(_patchInfo.FinalVersion) > olditemIxreRiopatched)
+                                                                Version listedVersion = new Version(item.FinalVersion);
+                                                                if (new Version(_patchInfo.FinalVersion) > listedVersion)
                                                                 {
                                                                     removeold = true;
                                                                     break;
@@ -1141,29 +1141,29 @@ namespace dalviLia
                 {
                     sourceText = StringOfProducts.Remove(0, 4);
                 }
-                List<string> inputsoutput = sourceText.Split(':').ToList();
-                inputsoutput.Remove("");
+                List<string> productEntries = sourceText.Split(':').ToList();
+                productEntries.Remove("");
 
                 _logWriter.WriteToLog("searching for patches for deployment");
 
-                List<string> CountPatchesFound = new List<string>();
+                List<string> patchNamesFound = new List<string>();
                 //find patch
-                foreach (string prod in inputsoutput)
+                foreach (string prod in productEntries)
                 {
-                    var XX = prod.Split('}').ToList();
-                    string codeP = XX[0] + "}";
-                    string versionP = XX[1];
+                    var codeAndVersion = prod.Split('}').ToList();
+                    string codeP = codeAndVersion[0] + "}";
+                    string versionP = codeAndVersion[1];
                     ((App)Application.Current).VM.DownloadlblMsg = "Searching for updates.";
 
 
                     string xmlDoc = GetPatchFromWeb(codeP, versionP);
                     XDocument xmlParsed = null;
-                    string removeReturn = string.Empty;
+                    string updatesResult = string.Empty;
                     try
                     {                        
                         xmlParsed = XDocument.Parse(xmlDoc);
 
-                        removeReturn = xmlParsed.Root.Descendants().Where(s =>
+                        updatesResult = xmlParsed.Root.Descendants().Where(s =>
                         s.Name.ToString().EndsWith("GetUpdatesResult"))
                            .Select(s => s.Value)
                            .FirstOrDefault();
@@ -1174,7 +1174,7 @@ namespace dalviLia
                         _logWriter.WriteToLog("Error: " + ex.Message);
                         continue;
                     }
-                    if (Convert.ToInt32(removeReturn) != 0)
+                    if (Convert.ToInt32(updatesResult) != 0)
                     {
                         ((App)Application.Current).VM.DownloadlblMsg = "Error: Unable To Read Update Info From Web.";
                         _logWriter.WriteToLog("Error: Unable To Read Update Info From Web.");
@@ -1277,8 +1277,8 @@ namespace dalviLia
                             if (new Version(patchesFromWeb.FinalVersion) > minVersion)
                             {
 
-                                string testProdVersion = patchesFromWeb.productCode + ":" + patchesFromWeb.FinalVersion;
-                                if (!((App)Application.Current).VM._UserSettings.IgnorePatchesList.Contains(testProdVersion))
+                                string ignoreEntry = patchesFromWeb.productCode + ":" + patchesFromWeb.FinalVersion;
+                                if (!((App)Application.Current).VM._UserSettings.IgnorePatchesList.Contains(ignoreEntry))
                                 {
                                     if (!ColCurIxreRioPatches.Any(p => p.productCode == patchesFromWeb.productCode))
                                     {
@@ -1307,9 +1307,9 @@ namespace dalviLia
 
                                     _logWriter.WriteToLog("New patch Found: " + patchesFromWeb.cPName);
                                     ((App)Application.Current).VM.IsDownloadOnlyEnabled = true;
-                                    if (!CountPatchesFound.Contains(patchesFromWeb.cPName))
+                                    if (!patchNamesFound.Contains(patchesFromWeb.cPName))
                                     {
-                                        CountPatchesFound.Add(patchesFromWeb.cPName);
+                                        patchNamesFound.Add(patchesFromWeb.cPName);
                                     }
                                 }
                             }
@@ -1500,14 +1500,14 @@ namespace dalviLia
                     {
                         //load the xml from a file
 
-                        XmlDocument xmlT = new XmlDocument();
-                        xmlT.XmlResolver = null;
-                        xmlT.Load(xmlFile);
+                        XmlDocument updateKitXml = new XmlDocument();
+                        updateKitXml.XmlResolver = null;
+                        updateKitXml.Load(xmlFile);
 
                         string titemFilePath = Path.GetDirectoryName(xmlFile);
 
-                        XmlNodeList xnList = xmlT.SelectNodes(UpdateKitTag);
-                        XmlNodeList xnVersionsList = xmlT.GetElementsByTagName(ApplicableVersionsTag);
+                        XmlNodeList xnList = updateKitXml.SelectNodes(UpdateKitTag);
+                        XmlNodeList xnVersionsList = updateKitXml.GetElementsByTagName(ApplicableVersionsTag);
 
                         foreach (XmlNode node in xnList)
                         {
@@ -1608,8 +1608,8 @@ namespace dalviLia
                                                         {
                                                             if (string.Compare(item.productCode, _patchInfo.productCode, StringComparison.InvariantCultureIgnoreCase) == 0)
                                                             {
-                                                                Version olditemIxreRiopatched = new Version(item.FinalVersion);
-                                                                if (new Version(_patchInfo.FinalVersion) > olditemIxreRiopatched)
+                                                                Version listedVersion = new Version(item.FinalVersion);
+                                                                if (new Version(_patchInfo.FinalVersion) > listedVersion)
                                                                 {
                                                                     removeold = true;
                                                                     break;
@@ -1885,7 +1885,7 @@ namespace dalviLia
             {
                 _logWriter.WriteToLog("searching for patches online");
                 bool find1Patch = false;
-                List<string> CountPatchesFound = new List<string>();
+                List<string> patchNamesFound = new List<string>();
                 //find patch
                 foreach (ixreRioproduct currProduct in ColAspenProducts)
                 {
@@ -1893,13 +1893,13 @@ namespace dalviLia
 
                     string xmlDoc = GetPatchFromWeb(currProduct.InstalledProductCode, currProduct.ProductVersion);
                     XDocument xmlParsed = null;
-                    string removeReturn = string.Empty;
+                    string updatesResult = string.Empty;
                     try
                     {
                         xmlParsed = XDocument.Parse(xmlDoc);
 
 
-                        removeReturn = xmlParsed.Root.Descendants().Where(s =>
+                        updatesResult = xmlParsed.Root.Descendants().Where(s =>
                         s.Name.ToString().EndsWith("GetUpdatesResult"))
                            .Select(s => s.Value)
                            .FirstOrDefault();
@@ -1910,7 +1910,7 @@ namespace dalviLia
                         continue;
                     }
 
-                    if (Convert.ToInt32(removeReturn) != 0)
+                    if (Convert.ToInt32(updatesResult) != 0)
                     {
                         _logWriter.WriteToLog("Error: Unable To Read Update Info From Web.");
                     }
@@ -2017,8 +2017,8 @@ namespace dalviLia
                             {
 
 
-                                string testProdVersion = patchesFromWeb.productCode + ":" + patchesFromWeb.FinalVersion;
-                                if (!((App)Application.Current).VM._UserSettings.IgnorePatchesList.Contains(testProdVersion))
+                                string ignoreEntry = patchesFromWeb.productCode + ":" + patchesFromWeb.FinalVersion;
+                                if (!((App)Application.Current).VM._UserSettings.IgnorePatchesList.Contains(ignoreEntry))
                                 {
                                     if (!ColCurIxreRioPatches.Any(p => p.productCode == patchesFromWeb.productCode))
                                     {
@@ -2043,9 +2043,9 @@ namespace dalviLia
                                     }
 
                                     _logWriter.WriteToLog("New patch Found: " + patchesFromWeb.cPName);
-                                    if (!CountPatchesFound.Contains(patchesFromWeb.cPName))
+                                    if (!patchNamesFound.Contains(patchesFromWeb.cPName))
                                     {
-                                        CountPatchesFound.Add(patchesFromWeb.cPName);
+                                        patchNamesFound.Add(patchesFromWeb.cPName);
                                         find1Patch = true;
                                     }
                                 }
@@ -2057,10 +2057,10 @@ namespace dalviLia
                 if (find1Patch)
                 {
                     Global.WasPatchFoundsilently = true;
-                    if (CountPatchesFound.Count == 1)
+                    if (patchNamesFound.Count == 1)
                     {
                         Global.PatchTitleToShow = "BelneLia - new patch found";
-                        foreach (string item in CountPatchesFound)
+                        foreach (string item in patchNamesFound)
                         {
                             _logWriter.WriteToLog(" New Patch Found: " + item);
                             Global.PatchFoundName = item;
@@ -2070,10 +2070,10 @@ namespace dalviLia
                     else
                     {
                         _logWriter.WriteToLog("Patches Found");
-                        Global.PatchTitleToShow = "BelneLia - found " + CountPatchesFound.Count + " new patches";
+                        Global.PatchTitleToShow = "BelneLia - found " + patchNamesFound.Count + " new patches";
                         string patchnamesFound = "";
                         int nWrite = 1;
-                        foreach (string item in CountPatchesFound)
+                        foreach (string item in patchNamesFound)
                         {
                             _logWriter.WriteToLog(" New Patch Found: " + item);
                             if (nWrite <= 2)
