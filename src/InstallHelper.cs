@@ -107,12 +107,12 @@ namespace dalviLia
 
                 StringBuilder sbProduct = null;
                 StringBuilder sbCurVersion = null;
-                string textOfProductExe = ((App)Application.Current).VM._currentDriveFromAspenRoots;
+                string productRootFolder = ((App)Application.Current).VM._currentDriveFromAspenRoots;
                 Version curVersionAspen = null;
                 //check if all patches were installed
                 int nPatches = 0;
                 long sizeOfPatches = 0;
-                string fixDiskname = textOfProductExe.Substring(0, 2);
+                string fixDiskname = productRootFolder.Substring(0, 2);
                 String strPatchDestination = "";
 
                 bool IsPatchVerboseLogging = ((App)Application.Current).VM.IsPachVerboseLoggingEnable;
@@ -185,12 +185,12 @@ namespace dalviLia
 
                             //create patch dir
                             //used to keep the patch - even after install
-                            string patchDM = System.IO.Path.Combine(strPatchDestination, curPatch.PatchName);
-                            if (!Directory.Exists(patchDM))
-                                Directory.CreateDirectory(patchDM);
+                            string patchFolder = System.IO.Path.Combine(strPatchDestination, curPatch.PatchName);
+                            if (!Directory.Exists(patchFolder))
+                                Directory.CreateDirectory(patchFolder);
 
                             //create final path
-                            tempEXEpatchFullPath = System.IO.Path.Combine(patchDM, curPatch.cPEXE);
+                            tempEXEpatchFullPath = System.IO.Path.Combine(patchFolder, curPatch.cPEXE);
 
                             int bytesSum = 0;
 
@@ -239,7 +239,7 @@ namespace dalviLia
                             patchFile = curPatch.cPName;
 
 
-                            long freeDiskSpace = ((App)Application.Current).VM.GetDiskFreeSpace(textOfProductExe);
+                            long freeDiskSpace = ((App)Application.Current).VM.GetDiskFreeSpace(productRootFolder);
                             long freeSpaceNeeded = curPatch.FileSize * 2;
                             //write debug log 
                             _logWriter.WriteToLog("Checking disk space");
@@ -264,10 +264,10 @@ namespace dalviLia
                             int iProduct = 0;
                             while (MsiEnumProducts(iProduct++, sbProduct) == 0)
                             {
-                                int length11 = 11512;
-                                sbCurVersion = new StringBuilder(length11);
+                                int versionLength = 11512;
+                                sbCurVersion = new StringBuilder(versionLength);
 
-                                MsiGetProductInfo(sbProduct.ToString(), "VersionString", sbCurVersion, ref length11);
+                                MsiGetProductInfo(sbProduct.ToString(), "VersionString", sbCurVersion, ref versionLength);
                                 if (sbProduct.ToString().Equals(curPatch.productCode))
                                 {
                                     //has product, get current version
@@ -302,36 +302,36 @@ namespace dalviLia
                             _logWriter.WriteToLog(Global.GetString("DoneExtractingPatch"));
 
                             //start cmd line to install patch
-                            string patchFilePatha;
+                            string installArguments;
 
                             // install patch using RBA UILevel=2 REBOOT=ReallySuppress
                             if (IsPatchVerboseLogging)
                             {
-                                patchFilePatha = " //NoLogo \"" + patchSubFolderTemp + "\\InstallPatch.vbs\" installpatch UILevel=2 REBOOT=ReallySuppress -VL";
+                                installArguments = " //NoLogo \"" + patchSubFolderTemp + "\\InstallPatch.vbs\" installpatch UILevel=2 REBOOT=ReallySuppress -VL";
                             }
                             else
                             {
-                                patchFilePatha = " //NoLogo \"" + patchSubFolderTemp + "\\InstallPatch.vbs\" installpatch UILevel=2 REBOOT=ReallySuppress";
+                                installArguments = " //NoLogo \"" + patchSubFolderTemp + "\\InstallPatch.vbs\" installpatch UILevel=2 REBOOT=ReallySuppress";
                             }
 
-                            ProcessStartInfo startInfoXml = new ProcessStartInfo();
-                            startInfoXml.FileName = "CScript.exe";
-                            startInfoXml.Arguments = patchFilePatha;
+                            ProcessStartInfo startInfoScript = new ProcessStartInfo();
+                            startInfoScript.FileName = "CScript.exe";
+                            startInfoScript.Arguments = installArguments;
 
                             //hide the windows behind
-                            startInfoXml.UseShellExecute = false;
-                            startInfoXml.CreateNoWindow = true;
-                            startInfoXml.WindowStyle = ProcessWindowStyle.Hidden;
+                            startInfoScript.UseShellExecute = false;
+                            startInfoScript.CreateNoWindow = true;
+                            startInfoScript.WindowStyle = ProcessWindowStyle.Hidden;
 
                             Process
-                                xmlProcess = new Process { StartInfo = startInfoXml };
+                                scriptProcess = new Process { StartInfo = startInfoScript };
                             _logWriter.WriteToLog(Global.GetString("InstallingPatch"));
                             ((App)Application.Current).VM.DownloadlblMsg = "Installing Patch " + curPatch.cPName;
-                            xmlProcess.Start();
+                            scriptProcess.Start();
                             curPatch.CurrentUpdateState = IxreRioPatch.UpdateState.Installing;
                             StatusChanged(this, new EventArgs());
-                            xmlProcess.WaitForExit();
-                            xmlProcess.Dispose();
+                            scriptProcess.WaitForExit();
+                            scriptProcess.Dispose();
                             _logWriter.WriteToLog(Global.GetString("DoneInstallingPatch"));
 
                             ((App)Application.Current).VM.DownloadlblMsg = "Done installing Patch.";
@@ -343,10 +343,10 @@ namespace dalviLia
                             int iProduct2 = 0;
                             while (MsiEnumProducts(iProduct2++, sbProduct2) == 0)
                             {
-                                int length11 = 11512;
-                                sbCurVersion = new StringBuilder(length11);
+                                int versionLength = 11512;
+                                sbCurVersion = new StringBuilder(versionLength);
 
-                                MsiGetProductInfo(sbProduct2.ToString(), "VersionString", sbCurVersion, ref length11);
+                                MsiGetProductInfo(sbProduct2.ToString(), "VersionString", sbCurVersion, ref versionLength);
                                 if (sbProduct2.ToString().Equals(curPatch.productCode))
                                 {
                                     //has product, get current version
@@ -792,11 +792,11 @@ namespace dalviLia
                                     int length = 256 * 2;
                                     sbProductName = new StringBuilder(length);
 
-                                    int length11 = 11512;
-                                    sbCurVersion = new StringBuilder(length11);
+                                    int versionLength = 11512;
+                                    sbCurVersion = new StringBuilder(versionLength);
 
                                     MsiGetProductInfo(sbProductCode.ToString(), "ProductName", sbProductName, ref length);
-                                    MsiGetProductInfo(sbProductCode.ToString(), "VersionString", sbCurVersion, ref length11);
+                                    MsiGetProductInfo(sbProductCode.ToString(), "VersionString", sbCurVersion, ref versionLength);
 
                                     if (sbProductCode.ToString().Equals(_patchInfo.productCode))
                                     {
@@ -955,12 +955,12 @@ namespace dalviLia
                 IxreRioPatch curPatch = null;
 
                 string patchDirectory = ((App)Application.Current).PatchLocalDir;
-                string textOfProductExe = ((App)Application.Current).VM._currentDriveFromAspenRoots;
+                string productRootFolder = ((App)Application.Current).VM._currentDriveFromAspenRoots;
                 String fixDiskname = "";
 
-                if (textOfProductExe.Length > 0)
+                if (productRootFolder.Length > 0)
                 {
-                    fixDiskname = textOfProductExe.Substring(0, 2);
+                    fixDiskname = productRootFolder.Substring(0, 2);
                 }
 
                 long sizeOfPatches = 0;
@@ -1041,12 +1041,12 @@ namespace dalviLia
                                 string downloadURL = curPatch.DownloadUrl;
 
                                 //create patch dir
-                                string patchDM = System.IO.Path.Combine(patchDirectory, curPatch.PatchName);
-                                if (!Directory.Exists(patchDM))
-                                    Directory.CreateDirectory(patchDM);
+                                string patchFolder = System.IO.Path.Combine(patchDirectory, curPatch.PatchName);
+                                if (!Directory.Exists(patchFolder))
+                                    Directory.CreateDirectory(patchFolder);
 
                                 //create final path
-                                tempEXEpatchFullPath = System.IO.Path.Combine(patchDM, curPatch.cPEXE);
+                                tempEXEpatchFullPath = System.IO.Path.Combine(patchFolder, curPatch.cPEXE);
 
                                 int bytesSum = 0;
                                 ((App)Application.Current).VM.DownloadlblMsg = "Downloading " + curPatch.cPName;
@@ -1556,11 +1556,11 @@ namespace dalviLia
                                     int length = 256 * 2;
                                     sbProductName = new StringBuilder(length);
 
-                                    int length11 = 11512;
-                                    sbCurVersion = new StringBuilder(length11);
+                                    int versionLength = 11512;
+                                    sbCurVersion = new StringBuilder(versionLength);
 
                                     MsiGetProductInfo(sbProductCode.ToString(), "ProductName", sbProductName, ref length);
-                                    MsiGetProductInfo(sbProductCode.ToString(), "VersionString", sbCurVersion, ref length11);
+                                    MsiGetProductInfo(sbProductCode.ToString(), "VersionString", sbCurVersion, ref versionLength);
 
                                     if (sbProductCode.ToString().Equals(_patchInfo.productCode))
                                     {
@@ -1748,10 +1748,10 @@ namespace dalviLia
                             int iProduct = 0;
                             while (MsiEnumProducts(iProduct++, sbProduct) == 0)
                             {
-                                int length11 = 11512;
-                                sbCurVersion = new StringBuilder(length11);
+                                int versionLength = 11512;
+                                sbCurVersion = new StringBuilder(versionLength);
 
-                                MsiGetProductInfo(sbProduct.ToString(), "VersionString", sbCurVersion, ref length11);
+                                MsiGetProductInfo(sbProduct.ToString(), "VersionString", sbCurVersion, ref versionLength);
                                 if (sbProduct.ToString().Equals(curPatch.productCode))
                                 {
                                     //has product, get current version
@@ -1785,25 +1785,25 @@ namespace dalviLia
 
                             //start cmd line to install patch
 
-                            string patchFilePatha;
+                            string installArguments;
 
                             // install patch using RBA UILevel=2 REBOOT=ReallySuppress
                             if (IsPatchVerboseLogging)
                             {
-                                patchFilePatha = " //NoLogo \"" + patchSubFolderTemp + "\\InstallPatch.vbs\" installpatch UILevel=2 REBOOT=ReallySuppress -VL";
+                                installArguments = " //NoLogo \"" + patchSubFolderTemp + "\\InstallPatch.vbs\" installpatch UILevel=2 REBOOT=ReallySuppress -VL";
                             }
                             else
                             {
-                                patchFilePatha = " //NoLogo \"" + patchSubFolderTemp + "\\InstallPatch.vbs\" installpatch UILevel=2 REBOOT=ReallySuppress";
+                                installArguments = " //NoLogo \"" + patchSubFolderTemp + "\\InstallPatch.vbs\" installpatch UILevel=2 REBOOT=ReallySuppress";
                             }
 
                             Process
-                                xmlProcess = new Process()
+                                scriptProcess = new Process()
                                 {
                                     StartInfo = new ProcessStartInfo
                                     {
                                         FileName = "CScript.exe",
-                                        Arguments = patchFilePatha,
+                                        Arguments = installArguments,
                                         UseShellExecute = false,
                                         CreateNoWindow = true,
                                         WindowStyle = ProcessWindowStyle.Hidden,
@@ -1812,13 +1812,13 @@ namespace dalviLia
                                     }
                                 };
                             _logWriter.WriteToLog(Global.GetString("InstallingPatch"));
-                            xmlProcess.Start();
+                            scriptProcess.Start();
                             // Both redirected pipes are drained, so a long script output cannot
                             // block the script before it exits.
-                            xmlProcess.BeginOutputReadLine();
-                            xmlProcess.BeginErrorReadLine();
-                            xmlProcess.WaitForExit();
-                            xmlProcess.Dispose();
+                            scriptProcess.BeginOutputReadLine();
+                            scriptProcess.BeginErrorReadLine();
+                            scriptProcess.WaitForExit();
+                            scriptProcess.Dispose();
                             _logWriter.WriteToLog(Global.GetString("DoneInstallingPatch"));
 
                             //then - double check if it was install (regardless of 0 code)
@@ -1829,10 +1829,10 @@ namespace dalviLia
                             int iProduct2 = 0;
                             while (MsiEnumProducts(iProduct2++, sbProduct2) == 0)
                             {
-                                int length11 = 11512;
-                                sbCurVersion = new StringBuilder(length11);
+                                int versionLength = 11512;
+                                sbCurVersion = new StringBuilder(versionLength);
 
-                                MsiGetProductInfo(sbProduct2.ToString(), "VersionString", sbCurVersion, ref length11);
+                                MsiGetProductInfo(sbProduct2.ToString(), "VersionString", sbCurVersion, ref versionLength);
                                 if (sbProduct2.ToString().Equals(curPatch.productCode))
                                 {
                                     //has product, get current version
