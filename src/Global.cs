@@ -51,9 +51,7 @@ namespace dalviLia
             if (RM == null)
                 return string.Empty;
 
-            string returnString = RM.GetString(key);
-
-            return returnString;
+            return RM.GetString(key);
         }
 
         public static ResourceManager RM

@@ -192,8 +192,6 @@ namespace dalviLia
                             //create final path
                             tempEXEpatchFullPath = System.IO.Path.Combine(patchFolder, curPatch.cPEXE);
 
-                            int bytesSum = 0;
-
                             using (WebClient client = new WebClient())
                             {
                                 try
@@ -207,7 +205,6 @@ namespace dalviLia
                                             while ((count = s.Read(buffer, 0, buffer.Length)) > 0)
                                             {
                                                 sl.Write(buffer, 0, count);
-                                                bytesSum += count;
                                             }
                                             sl.Close();
                                         }
@@ -271,8 +268,6 @@ namespace dalviLia
                                 if (sbProduct.ToString().Equals(curPatch.productCode))
                                 {
                                     //has product, get current version
-                                    string curVersionProductInstalled = sbCurVersion.ToString();
-
                                     curVersionAspen = new Version(sbCurVersion.ToString());
                                 }
                             }
@@ -708,7 +703,6 @@ namespace dalviLia
                 string patchKBUrlTag = "PatchKBUrl";
 
                 string xmlFilePath = ((App)Application.Current).PatchLocalDir;
-                bool isSilentUpdate = ((App)Application.Current).IsSilentUpdate;
 
                 if (xmlFilePath == null)
                 {
@@ -1472,7 +1466,6 @@ namespace dalviLia
                 string patchKBUrlTag = "PatchKBUrl";
 
                 string xmlFilePath = ((App)Application.Current).PatchLocalDir;
-                bool isSilentUpdate = ((App)Application.Current).IsSilentUpdate;
 
                 if (xmlFilePath == null)
                 {
@@ -1755,8 +1748,6 @@ namespace dalviLia
                                 if (sbProduct.ToString().Equals(curPatch.productCode))
                                 {
                                     //has product, get current version
-                                    string curVersionProductInstalled = sbCurVersion.ToString();
-
                                     curVersionAspen = new Version(sbCurVersion.ToString());
                                 }
                             }

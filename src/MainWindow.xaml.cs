@@ -215,7 +215,6 @@ namespace dalviLia
         void MainWindow_Loaded(object sender, RoutedEventArgs e)
         {
             _defaultCursor = this.Cursor;
-            var hWnd = new WindowInteropHelper(this).Handle;
 
             // From here on, checkbox changes come from the user.
             isAppOpening = false;
