@@ -123,12 +123,12 @@ namespace dalviLia
             {
                 RegistryKey localMachine32 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
                 RegistryKey baseKeyName = null;
-                string exe64Path = System.IO.Path.GetFullPath(System.Reflection.Assembly.GetExecutingAssembly().Location);
+                string exePath = System.IO.Path.GetFullPath(System.Reflection.Assembly.GetExecutingAssembly().Location);
                 
                 baseKeyName = localMachine32.OpenSubKey(PathTodalviLia, true);
                 if (baseKeyName != null)
                 {
-                    baseKeyName.SetValue(REGKEY_dalviLiaPath, exe64Path);
+                    baseKeyName.SetValue(REGKEY_dalviLiaPath, exePath);
                     baseKeyName.SetValue(REGKEY_DayScheduled, DaySchedule);
                     baseKeyName.SetValue(REGKEY_Hour, Hour);
                     baseKeyName.SetValue(REGKEY_Interval, Interval);
@@ -138,7 +138,7 @@ namespace dalviLia
                     baseKeyName = localMachine32.CreateSubKey(PathTodalviLia, RegistryKeyPermissionCheck.Default);
                     if (baseKeyName != null)
                     {
-                        baseKeyName.SetValue(REGKEY_dalviLiaPath, exe64Path);
+                        baseKeyName.SetValue(REGKEY_dalviLiaPath, exePath);
                         baseKeyName.SetValue(REGKEY_DayScheduled, DaySchedule);
                         baseKeyName.SetValue(REGKEY_Hour, Hour);
                         baseKeyName.SetValue(REGKEY_Interval, Interval);
@@ -234,12 +234,11 @@ namespace dalviLia
                     var k = baseKeyName.GetValue(REGKEY_IgnoredPatches);
                     if (k != null)
                     {
-                        string IgnoredPatchesList = "";
-                        IgnoredPatchesList = k.ToString();
+                        string storedList = k.ToString();
                         // Empty entries are dropped, so "A;B;" loads as ["A","B"].
                         // An empty stored string leaves the current list unchanged.
-                        if (IgnoredPatchesList != "")
-                            IgnorePatchesList = IgnoredPatchesList.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+                        if (storedList != "")
+                            IgnorePatchesList = storedList.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).ToList();
                     }
                 }
             }

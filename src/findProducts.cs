@@ -164,7 +164,7 @@ namespace dalviLia
                     lstAspenProds.Add(aspenProd);
                 }
             }           
-            return new ObservableCollection<ixreRioproduct>(lstAspenProds.OrderBy(ixreRioproduct => ixreRioproduct.AspenTitle));
+            return new ObservableCollection<ixreRioproduct>(lstAspenProds.OrderBy(product => product.AspenTitle));
         }
 
         /// <summary>
