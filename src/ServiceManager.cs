@@ -493,6 +493,7 @@ namespace dalviLia
                     _AgentKey = _hklm.CreateSubKey(ServiceManager.PathTodalviLia, RegistryKeyPermissionCheck.Default);
                 }
                 _AgentKey.SetValue(ServiceManager.REGKEY_ServicePath, path);
+                _AgentKey.Close();
             }
             catch (Exception ex)
             {
@@ -518,6 +519,7 @@ namespace dalviLia
                     {
                         path = trValue.ToString();
                     }
+                    _AgentKey.Close();
                 }
                 // An empty string means no service path is recorded. Callers compare against "".
                 return path;
@@ -542,6 +544,7 @@ namespace dalviLia
                 {
                     // Removes the service path alone; an absent value is no error.
                     _aspenKey.DeleteValue(REGKEY_ServicePath, false);
+                    _aspenKey.Close();
                 }
             }
             catch (Exception ex)

@@ -82,6 +82,7 @@ namespace dalviLia
                 k = baseKeyName.GetValue(REGKEY_userPassword);
                 if (k != null)
                     UserPassword = k.ToString();
+                baseKeyName.Close();
             }
         }
 
@@ -106,6 +107,8 @@ namespace dalviLia
                         baseKeyName.SetValue(REGKEY_userPassword, UserPassword);
                     }
                 }
+                if (baseKeyName != null)
+                    baseKeyName.Close();
             }
             catch (Exception)
             {
@@ -144,6 +147,8 @@ namespace dalviLia
                         baseKeyName.SetValue(REGKEY_Interval, Interval);
                     }
                 }
+                if (baseKeyName != null)
+                    baseKeyName.Close();
             }
             catch (Exception)
             {
@@ -175,6 +180,7 @@ namespace dalviLia
                     k = baseKeyName.GetValue(REGKEY_Interval);
                     if (k != null)
                         Interval = k.ToString();
+                    baseKeyName.Close();
                 }
                 // This runs inside the try after the schedule values, and it also runs when the
                 // settings key is missing.
@@ -215,6 +221,8 @@ namespace dalviLia
                         baseKeyName.SetValue(REGKEY_IgnoredPatches, ignoredPatchList);
                     }
                 }
+                if (baseKeyName != null)
+                    baseKeyName.Close();
             }
             catch (Exception)
             {
@@ -240,6 +248,7 @@ namespace dalviLia
                         if (storedList != "")
                             IgnorePatchesList = storedList.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).ToList();
                     }
+                    baseKeyName.Close();
                 }
             }
             catch (Exception ex)

@@ -110,6 +110,8 @@ namespace dalviLia
             RegistryKey subkeyContainsProd = localMachineRegestryRoot.OpenSubKey(prodRegistry);
             
             lstProd = GetProductList(subkeyContainsProd, lstProd);
+            if (subkeyContainsProd != null)
+                subkeyContainsProd.Close();
             return lstProd;
 
         }
@@ -187,7 +189,11 @@ namespace dalviLia
             {
                 return null;
             }
-           
+            finally
+            {
+                if (specificProduct != null)
+                    specificProduct.Close();
+            }
         }
     }
 
