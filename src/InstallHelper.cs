@@ -196,19 +196,19 @@ namespace dalviLia
                             {
                                 try
                                 {
-                                    using (Stream s = client.OpenRead(new Uri(downloadURL)))
+                                    using (Stream downloadStream = client.OpenRead(new Uri(downloadURL)))
                                     {
-                                        using (Stream sl = new FileStream(tempEXEpatchFullPath, FileMode.Create, FileAccess.Write, FileShare.None))
+                                        using (Stream patchFileStream = new FileStream(tempEXEpatchFullPath, FileMode.Create, FileAccess.Write, FileShare.None))
                                         {
                                             int count = 0;
                                             byte[] buffer = new byte[1024];
-                                            while ((count = s.Read(buffer, 0, buffer.Length)) > 0)
+                                            while ((count = downloadStream.Read(buffer, 0, buffer.Length)) > 0)
                                             {
-                                                sl.Write(buffer, 0, count);
+                                                patchFileStream.Write(buffer, 0, count);
                                             }
-                                            sl.Close();
+                                            patchFileStream.Close();
                                         }
-                                        s.Close();
+                                        downloadStream.Close();
                                     }
                                 }
                                 catch (Exception err)
@@ -1047,21 +1047,21 @@ namespace dalviLia
 
                                 using (WebClient client = new WebClient())
                                 {
-                                    using (Stream s = client.OpenRead(new Uri(downloadURL)))
+                                    using (Stream downloadStream = client.OpenRead(new Uri(downloadURL)))
                                     {
-                                        using (Stream sl = new FileStream(tempEXEpatchFullPath, FileMode.Create, FileAccess.Write, FileShare.None))
+                                        using (Stream patchFileStream = new FileStream(tempEXEpatchFullPath, FileMode.Create, FileAccess.Write, FileShare.None))
                                         {
                                             int count = 0;
                                             byte[] buffer = new byte[1024];
-                                            while ((count = s.Read(buffer, 0, buffer.Length)) > 0)
+                                            while ((count = downloadStream.Read(buffer, 0, buffer.Length)) > 0)
                                             {
                                                 ((App)Application.Current).VM.DownloadlblMsg = "Downloading " + bytesSum.ToString() + " bytes.";
-                                                sl.Write(buffer, 0, count);
+                                                patchFileStream.Write(buffer, 0, count);
                                                 bytesSum += count;
                                             }
-                                            sl.Close();
+                                            patchFileStream.Close();
                                         }
-                                        s.Close();
+                                        downloadStream.Close();
                                     }
                                 }
                                 ((App)Application.Current).VM.DownloadlblMsg = "Download completed.";
