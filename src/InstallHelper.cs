@@ -734,7 +734,7 @@ namespace dalviLia
                         updateKitXml.XmlResolver = null;
                         updateKitXml.Load(xmlFile);
 
-                        string titemFilePath = Path.GetDirectoryName(xmlFile);
+                        string patchPath = Path.GetDirectoryName(xmlFile);
 
                         XmlNodeList xnList = updateKitXml.SelectNodes(UpdateKitTag);
                         XmlNodeList xnVersionsList = updateKitXml.GetElementsByTagName(ApplicableVersionsTag);
@@ -751,12 +751,12 @@ namespace dalviLia
                             _patchInfo.cPEXE = node.Attributes.GetNamedItem(cPEXETag).Value;
 
                             //add path to patch
-                            titemFilePath = Path.Combine(titemFilePath, _patchInfo.cPEXE);
+                            patchPath = Path.Combine(patchPath, _patchInfo.cPEXE);
 
-                            _patchInfo.PatchPath = titemFilePath;
+                            _patchInfo.PatchPath = patchPath;
 
                             //copy size
-                            System.IO.FileInfo fi = new System.IO.FileInfo(titemFilePath);
+                            System.IO.FileInfo fi = new System.IO.FileInfo(patchPath);
                             _patchInfo.FileSize = fi.Length;
 
                             //try to get PatchKBUrl if not set it to empty (just in order to avoid crash if the value does not exist)
@@ -1497,7 +1497,7 @@ namespace dalviLia
                         updateKitXml.XmlResolver = null;
                         updateKitXml.Load(xmlFile);
 
-                        string titemFilePath = Path.GetDirectoryName(xmlFile);
+                        string patchPath = Path.GetDirectoryName(xmlFile);
 
                         XmlNodeList xnList = updateKitXml.SelectNodes(UpdateKitTag);
                         XmlNodeList xnVersionsList = updateKitXml.GetElementsByTagName(ApplicableVersionsTag);
@@ -1514,12 +1514,12 @@ namespace dalviLia
                             _patchInfo.cPEXE = node.Attributes.GetNamedItem(cPEXETag).Value;
 
                             //add path to patch
-                            titemFilePath = Path.Combine(titemFilePath, _patchInfo.cPEXE);
+                            patchPath = Path.Combine(patchPath, _patchInfo.cPEXE);
 
-                            _patchInfo.PatchPath = titemFilePath;
+                            _patchInfo.PatchPath = patchPath;
 
                             //copy size
-                            System.IO.FileInfo fi = new System.IO.FileInfo(titemFilePath);
+                            System.IO.FileInfo fi = new System.IO.FileInfo(patchPath);
                             _patchInfo.FileSize = fi.Length;
 
                             //try to get PatchKBUrl if not set it to empty (just in order to avoid crash if the value does not exist)
@@ -2062,18 +2062,18 @@ namespace dalviLia
                     {
                         _logWriter.WriteToLog("Patches Found");
                         Global.PatchTitleToShow = "BelneLia - found " + patchNamesFound.Count + " new patches";
-                        string patchnamesFound = "";
+                        string patchNamesShown = "";
                         int nWrite = 1;
                         foreach (string item in patchNamesFound)
                         {
                             _logWriter.WriteToLog(" New Patch Found: " + item);
                             if (nWrite <= 2)
                             {
-                                patchnamesFound = patchnamesFound + item + Environment.NewLine;
+                                patchNamesShown = patchNamesShown + item + Environment.NewLine;
                             }
                             nWrite = nWrite + 1;
                         }
-                        Global.PatchFoundName = patchnamesFound;
+                        Global.PatchFoundName = patchNamesShown;
                     }
                 }
 
