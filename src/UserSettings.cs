@@ -72,17 +72,17 @@ namespace dalviLia
         public void GetUserSettings()
         {
             RegistryKey localMachine32 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
-            RegistryKey baseKeyName = null;
-            baseKeyName = localMachine32.OpenSubKey(PathTodalviLia);
-            if (baseKeyName != null)
+            RegistryKey settingsKey = null;
+            settingsKey = localMachine32.OpenSubKey(PathTodalviLia);
+            if (settingsKey != null)
             {
-                var k = baseKeyName.GetValue(REGKEY_userName);
-                if (k !=null)
-                    UserName = k.ToString();
-                k = baseKeyName.GetValue(REGKEY_userPassword);
-                if (k != null)
-                    UserPassword = k.ToString();
-                baseKeyName.Close();
+                var storedValue = settingsKey.GetValue(REGKEY_userName);
+                if (storedValue !=null)
+                    UserName = storedValue.ToString();
+                storedValue = settingsKey.GetValue(REGKEY_userPassword);
+                if (storedValue != null)
+                    UserPassword = storedValue.ToString();
+                settingsKey.Close();
             }
         }
 
@@ -91,24 +91,24 @@ namespace dalviLia
             try
             {
                 RegistryKey localMachine32 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
-                RegistryKey baseKeyName = null;
-                baseKeyName = localMachine32.OpenSubKey(PathTodalviLia, true);
-                if (baseKeyName != null)
+                RegistryKey settingsKey = null;
+                settingsKey = localMachine32.OpenSubKey(PathTodalviLia, true);
+                if (settingsKey != null)
                 {
-                    baseKeyName.SetValue(REGKEY_userName, UserName);
-                    baseKeyName.SetValue(REGKEY_userPassword, UserPassword);
+                    settingsKey.SetValue(REGKEY_userName, UserName);
+                    settingsKey.SetValue(REGKEY_userPassword, UserPassword);
                 }
                 else
                 {
-                    baseKeyName = localMachine32.CreateSubKey(PathTodalviLia, RegistryKeyPermissionCheck.Default);
-                    if (baseKeyName != null)
+                    settingsKey = localMachine32.CreateSubKey(PathTodalviLia, RegistryKeyPermissionCheck.Default);
+                    if (settingsKey != null)
                     {
-                        baseKeyName.SetValue(REGKEY_userName, UserName);
-                        baseKeyName.SetValue(REGKEY_userPassword, UserPassword);
+                        settingsKey.SetValue(REGKEY_userName, UserName);
+                        settingsKey.SetValue(REGKEY_userPassword, UserPassword);
                     }
                 }
-                if (baseKeyName != null)
-                    baseKeyName.Close();
+                if (settingsKey != null)
+                    settingsKey.Close();
             }
             catch (Exception)
             {
@@ -125,30 +125,30 @@ namespace dalviLia
             try
             {
                 RegistryKey localMachine32 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
-                RegistryKey baseKeyName = null;
+                RegistryKey settingsKey = null;
                 string exePath = System.IO.Path.GetFullPath(System.Reflection.Assembly.GetExecutingAssembly().Location);
                 
-                baseKeyName = localMachine32.OpenSubKey(PathTodalviLia, true);
-                if (baseKeyName != null)
+                settingsKey = localMachine32.OpenSubKey(PathTodalviLia, true);
+                if (settingsKey != null)
                 {
-                    baseKeyName.SetValue(REGKEY_dalviLiaPath, exePath);
-                    baseKeyName.SetValue(REGKEY_DayScheduled, DaySchedule);
-                    baseKeyName.SetValue(REGKEY_Hour, Hour);
-                    baseKeyName.SetValue(REGKEY_Interval, Interval);
+                    settingsKey.SetValue(REGKEY_dalviLiaPath, exePath);
+                    settingsKey.SetValue(REGKEY_DayScheduled, DaySchedule);
+                    settingsKey.SetValue(REGKEY_Hour, Hour);
+                    settingsKey.SetValue(REGKEY_Interval, Interval);
                 }
                 else
                 {
-                    baseKeyName = localMachine32.CreateSubKey(PathTodalviLia, RegistryKeyPermissionCheck.Default);
-                    if (baseKeyName != null)
+                    settingsKey = localMachine32.CreateSubKey(PathTodalviLia, RegistryKeyPermissionCheck.Default);
+                    if (settingsKey != null)
                     {
-                        baseKeyName.SetValue(REGKEY_dalviLiaPath, exePath);
-                        baseKeyName.SetValue(REGKEY_DayScheduled, DaySchedule);
-                        baseKeyName.SetValue(REGKEY_Hour, Hour);
-                        baseKeyName.SetValue(REGKEY_Interval, Interval);
+                        settingsKey.SetValue(REGKEY_dalviLiaPath, exePath);
+                        settingsKey.SetValue(REGKEY_DayScheduled, DaySchedule);
+                        settingsKey.SetValue(REGKEY_Hour, Hour);
+                        settingsKey.SetValue(REGKEY_Interval, Interval);
                     }
                 }
-                if (baseKeyName != null)
-                    baseKeyName.Close();
+                if (settingsKey != null)
+                    settingsKey.Close();
             }
             catch (Exception)
             {
@@ -165,22 +165,22 @@ namespace dalviLia
             try
             {
                 RegistryKey localMachine32 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
-                RegistryKey baseKeyName = null;
-                baseKeyName = localMachine32.OpenSubKey(PathTodalviLia);
-                if (baseKeyName != null)
+                RegistryKey settingsKey = null;
+                settingsKey = localMachine32.OpenSubKey(PathTodalviLia);
+                if (settingsKey != null)
                 {
-                    var k = baseKeyName.GetValue(REGKEY_DayScheduled);
-                    if (k != null)
-                        DaySchedule = k.ToString();
-                    k = baseKeyName.GetValue(REGKEY_Hour);
+                    var storedValue = settingsKey.GetValue(REGKEY_DayScheduled);
+                    if (storedValue != null)
+                        DaySchedule = storedValue.ToString();
+                    storedValue = settingsKey.GetValue(REGKEY_Hour);
                     // Hour is parsed from its text form, so both a DWORD and a string value such
                     // as "18" load.
-                    if (k != null)
-                        Hour = int.Parse(k.ToString());
-                    k = baseKeyName.GetValue(REGKEY_Interval);
-                    if (k != null)
-                        Interval = k.ToString();
-                    baseKeyName.Close();
+                    if (storedValue != null)
+                        Hour = int.Parse(storedValue.ToString());
+                    storedValue = settingsKey.GetValue(REGKEY_Interval);
+                    if (storedValue != null)
+                        Interval = storedValue.ToString();
+                    settingsKey.Close();
                 }
                 // This runs inside the try after the schedule values, and it also runs when the
                 // settings key is missing.
@@ -207,22 +207,22 @@ namespace dalviLia
                     ignoredPatchList += s + ";";
                 }
                 RegistryKey localMachine32 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
-                RegistryKey baseKeyName = null;
-                baseKeyName = localMachine32.OpenSubKey(PathTodalviLia, true);
-                if (baseKeyName != null)
+                RegistryKey settingsKey = null;
+                settingsKey = localMachine32.OpenSubKey(PathTodalviLia, true);
+                if (settingsKey != null)
                 {
-                    baseKeyName.SetValue(REGKEY_IgnoredPatches, ignoredPatchList);
+                    settingsKey.SetValue(REGKEY_IgnoredPatches, ignoredPatchList);
                 }
                 else
                 {
-                    baseKeyName = localMachine32.CreateSubKey(PathTodalviLia, RegistryKeyPermissionCheck.Default);
-                    if (baseKeyName != null)
+                    settingsKey = localMachine32.CreateSubKey(PathTodalviLia, RegistryKeyPermissionCheck.Default);
+                    if (settingsKey != null)
                     {
-                        baseKeyName.SetValue(REGKEY_IgnoredPatches, ignoredPatchList);
+                        settingsKey.SetValue(REGKEY_IgnoredPatches, ignoredPatchList);
                     }
                 }
-                if (baseKeyName != null)
-                    baseKeyName.Close();
+                if (settingsKey != null)
+                    settingsKey.Close();
             }
             catch (Exception)
             {
@@ -235,20 +235,20 @@ namespace dalviLia
             try
             {
                 RegistryKey localMachine32 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
-                RegistryKey baseKeyName = null;
-                baseKeyName = localMachine32.OpenSubKey(PathTodalviLia);
-                if (baseKeyName != null)
+                RegistryKey settingsKey = null;
+                settingsKey = localMachine32.OpenSubKey(PathTodalviLia);
+                if (settingsKey != null)
                 {
-                    var k = baseKeyName.GetValue(REGKEY_IgnoredPatches);
-                    if (k != null)
+                    var storedValue = settingsKey.GetValue(REGKEY_IgnoredPatches);
+                    if (storedValue != null)
                     {
-                        string storedList = k.ToString();
+                        string storedList = storedValue.ToString();
                         // Empty entries are dropped, so "A;B;" loads as ["A","B"].
                         // An empty stored string leaves the current list unchanged.
                         if (storedList != "")
                             IgnorePatchesList = storedList.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).ToList();
                     }
-                    baseKeyName.Close();
+                    settingsKey.Close();
                 }
             }
             catch (Exception ex)
