@@ -285,25 +285,25 @@ namespace dalviLia
         }
         private byte[] GetKey()
         {
-            byte[] keys = new byte[32];
+            byte[] key = new byte[32];
             for (int i = 0; i < 32; i++)
             {
                 // The bytes are i*3 for i = 0..31, giving 0, 3, 6, ... 93. Every value fits in a
                 // byte without wrapping.
-                keys[i] = (byte)(i * 3);
+                key[i] = (byte)(i * 3);
             }
-            return keys;
+            return key;
         }
         private byte[] GetIV()
         {
-            byte[] keys = new byte[16];
+            byte[] iv = new byte[16];
             for (int i = 0; i < 16; i++)
             {
                 // The bytes are i*2 for i = 0..15, giving 0, 2, ... 30. The length of 16 matches
                 // the AES block size.
-                keys[i] = (byte)(i * 2);
+                iv[i] = (byte)(i * 2);
             }
-            return keys;
+            return iv;
         }
     }
     public class PatchesInfo
