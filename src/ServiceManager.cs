@@ -126,13 +126,13 @@ namespace dalviLia
                 // serviceExe throws, no file is written, and the install reports the error.
                 using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(file))
                 {
-                    using (FileStream sw = new System.IO.FileStream(Path.Combine(outputDir, serviceExe), FileMode.Create))
+                    using (FileStream serviceFile = new System.IO.FileStream(Path.Combine(outputDir, serviceExe), FileMode.Create))
                     {
                         for (int i = 0; i < stream.Length; i++)
                         {
-                            sw.WriteByte((byte)stream.ReadByte());
+                            serviceFile.WriteByte((byte)stream.ReadByte());
                         }
-                        sw.Close();
+                        serviceFile.Close();
                     }
                 }
             }
@@ -514,10 +514,10 @@ namespace dalviLia
                 _AgentKey = _hklm.OpenSubKey(ServiceManager.PathTodalviLia);
                 if (null != _AgentKey)
                 {
-                    Object trValue = _AgentKey.GetValue(ServiceManager.REGKEY_ServicePath);
-                    if (null != trValue)
+                    Object storedPath = _AgentKey.GetValue(ServiceManager.REGKEY_ServicePath);
+                    if (null != storedPath)
                     {
-                        path = trValue.ToString();
+                        path = storedPath.ToString();
                     }
                     _AgentKey.Close();
                 }
