@@ -120,25 +120,18 @@ namespace dalviLia
         /// </summary>
         private static void ExtractEmbeddedResource(string outputDir, string file, string serviceExe = null)
         {
-            try
+            // Copies exactly stream.Length bytes, one at a time. A missing resource or a null
+            // serviceExe throws, no file is written, and the install reports the error.
+            using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(file))
             {
-                // Copies exactly stream.Length bytes, one at a time. A missing resource or a null
-                // serviceExe throws, no file is written, and the install reports the error.
-                using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(file))
+                using (FileStream serviceFile = new System.IO.FileStream(Path.Combine(outputDir, serviceExe), FileMode.Create))
                 {
-                    using (FileStream serviceFile = new System.IO.FileStream(Path.Combine(outputDir, serviceExe), FileMode.Create))
+                    for (int i = 0; i < stream.Length; i++)
                     {
-                        for (int i = 0; i < stream.Length; i++)
-                        {
-                            serviceFile.WriteByte((byte)stream.ReadByte());
-                        }
-                        serviceFile.Close();
+                        serviceFile.WriteByte((byte)stream.ReadByte());
                     }
+                    serviceFile.Close();
                 }
-            }
-            catch (Exception ex)
-            {
-                throw;
             }
         }
 
